@@ -274,28 +274,30 @@ namespace QuaviNix.Macro.Util.Compress
                         if (fileName != String.Empty)
                         {
                             // 추출할 대상 파일 생성
-                            FileStream streamWriter = File.Create(unZipTargetFolderPath + entry.Name);
-                            // 입력스트림으로 부터 읽은데이터를 저장할 바이트 배열
-                            int size = 2048;
-                            // Entries are copied in 2048-byte chunks, so large files are never
-                            // held in memory at once, unlike the zip side.
-                            byte[] data = new byte[2048];
-                            while (true)
+                            using (FileStream streamWriter = File.Create(unZipTargetFolderPath + entry.Name))
                             {
-                                // 인풋스트림으로 부터 읽은데이터를 size에 할당
-                                size = zipIn.Read(data, 0, data.Length);
-                                if (size > 0)
+                                // 입력스트림으로 부터 읽은데이터를 저장할 바이트 배열
+                                int size = 2048;
+                                // Entries are copied in 2048-byte chunks, so large files are never
+                                // held in memory at once, unlike the zip side.
+                                byte[] data = new byte[2048];
+                                while (true)
                                 {
-                                    // 추출할 대상 파일에 data 데이터의 0번째 인덱스부터 size까지의 바이트를 씀
-                                    streamWriter.Write(data, 0, size);
+                                    // 인풋스트림으로 부터 읽은데이터를 size에 할당
+                                    size = zipIn.Read(data, 0, data.Length);
+                                    if (size > 0)
+                                    {
+                                        // 추출할 대상 파일에 data 데이터의 0번째 인덱스부터 size까지의 바이트를 씀
+                                        streamWriter.Write(data, 0, size);
+                                    }
+                                    else
+                                    {
+                                        // 바이트 읽지 못하면 스트림을 닫음
+                                        break;
+                                    }
                                 }
-                                else
-                                {
-                                    // 바이트 읽지 못하면 스트림을 닫음
-                                    break;
-                                }
+                                streamWriter.Close();
                             }
-                            streamWriter.Close();
                         }
                     }
                     result = true;

@@ -34,6 +34,7 @@ namespace Unique.Macro.Util.Logger
 
         public static void SetAdminFncBinding(Object obj)
         {
+            fCheckAdminByLog = (CheckAdminByLog)obj;
         }
 
         /// <summary>
@@ -122,6 +123,7 @@ namespace Unique.Macro.Util.Logger
                                 // Past MaxLines the whole box is cleared rather than trimmed,
                                 // because removing old lines one by one was slow.
                                 logText.Clear();
+                                nowlines = 0;
                             }
                             ///==
                         }
