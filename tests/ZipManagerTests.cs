@@ -68,12 +68,13 @@ namespace Macro.Util.Tests
         }
 
         [Fact]
-        public void ZipOfListWithMissingFileGivesFalseAndNoArchive()
+        public void ZipOfListWithMissingFileGivesFalseAndNoArchiveAndKeepsFolder()
         {
             string zip = Path.Combine(root, "list.zip");
 
-            Assert.False(ZipManager.ZipFiles(pkg, new List<string> { "a.txt", "nope.txt" }, zip, "", false));
+            Assert.False(ZipManager.ZipFiles(pkg, new List<string> { "a.txt", "nope.txt" }, zip, "", true));
             Assert.False(File.Exists(zip));
+            Assert.True(Directory.Exists(pkg));
         }
 
         [Fact]
@@ -92,13 +93,13 @@ namespace Macro.Util.Tests
         }
 
         [Fact]
-        public void UnzipWithWrongPasswordFailsThenRightPasswordSucceedsInSameFolder()
+        public void UnzipWithWrongPasswordFailsAndKeepsZipThenRightPasswordSucceedsInSameFolder()
         {
             string zip = Path.Combine(root, "pkg.zip");
             string output = Path.Combine(root, "out") + Path.DirectorySeparatorChar;
             ZipManager.ZipFiles(pkg, zip, "pw");
 
-            Assert.False(ZipManager.UnZipFiles(zip, output, "bad"));
+            Assert.False(ZipManager.UnZipFiles(zip, output, "bad", true));
             Assert.True(ZipManager.UnZipFiles(zip, output, "pw"));
 
             Assert.Equal("alpha", File.ReadAllText(Path.Combine(output, "pkg", "a.txt")));

@@ -60,21 +60,24 @@ namespace QuaviNix.Macro.Util.Compress
                         zipOut.PutNextEntry(tmpEntry);
 
                         // 해당 파일을 FileStream으로 읽는다
-                        FileStream fs = File.OpenRead(sfile);
-                        data = new byte[fs.Length];
-                        // A single Read fills the whole buffer sized to the file length, so each
-                        // file is held in memory in full before it is written to the entry.
-                        fs.Read(data, 0, data.Length);
-                        zipOut.Write(data, 0, data.Length);
-                        fs.Close(); // 파일을 닫는다.
+                        using (FileStream fs = File.OpenRead(sfile))
+                        {
+                            data = new byte[fs.Length];
+                            // A single Read fills the whole buffer sized to the file length, so each
+                            // file is held in memory in full before it is written to the entry.
+                            fs.Read(data, 0, data.Length);
+                            zipOut.Write(data, 0, data.Length);
+                            fs.Close(); // 파일을 닫는다.
+                        }
                     }
                     result = true;
                 }
                 catch
                 {
                     result = false;
-                    // On any failure the partial archive is removed; the finally block below still
-                    // runs Finish and Close on the stream after that delete.
+                    // On any failure the archive is closed, so the partial file can be removed; the
+                    // finally block's Finish and Close then do nothing more.
+                    zipOut.Close();
                     if (File.Exists(temp))
                     {
                         File.Delete(temp);
@@ -87,10 +90,10 @@ namespace QuaviNix.Macro.Util.Compress
                     zipOut.Close();
                 }
                 // 원본 폴더 삭제여부
-                if (isDeleteFolder)
+                if (isDeleteFolder && result)
                 {
-                    // Deletion of the source folder runs whether or not zipping succeeded, and its
-                    // own errors are swallowed, so the return value reflects only the zip step.
+                    // The source folder is deleted only once zipping succeeded, and its own errors
+                    // are swallowed, so the return value reflects only the zip step.
                     try
                     {
                         Directory.Delete(targetFolderPath, true);
@@ -149,11 +152,13 @@ namespace QuaviNix.Macro.Util.Compress
                         else
                         {
                             // 해당 파일을 FileStream으로 읽는다
-                            FileStream fs = File.OpenRead(file);
-                            data = new byte[fs.Length];
-                            fs.Read(data, 0, data.Length);
-                            zipOut.Write(data, 0, data.Length);
-                            fs.Close(); // 파일을 닫는다.
+                            using (FileStream fs = File.OpenRead(file))
+                            {
+                                data = new byte[fs.Length];
+                                fs.Read(data, 0, data.Length);
+                                zipOut.Write(data, 0, data.Length);
+                                fs.Close(); // 파일을 닫는다.
+                            }
                         }
                     }
                     result = true;
@@ -161,6 +166,7 @@ namespace QuaviNix.Macro.Util.Compress
                 catch
                 {
                     result = false;
+                    zipOut.Close();
                     if (File.Exists(temp))
                     {
                         File.Delete(temp);
@@ -173,7 +179,7 @@ namespace QuaviNix.Macro.Util.Compress
                     zipOut.Close();
                 }
                 // 원본 폴더 삭제여부
-                if(isDeleteFolder)
+                if(isDeleteFolder && result)
                 {
                     try
                     {
@@ -313,7 +319,7 @@ namespace QuaviNix.Macro.Util.Compress
                     zipIn.Close();
                 }
                 // 원본 zip 파일 삭제 여부
-                if (isDeleteZipFile)
+                if (isDeleteZipFile && result)
                 {
                     try
                     {

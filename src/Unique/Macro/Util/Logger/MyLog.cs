@@ -78,16 +78,15 @@ namespace Unique.Macro.Util.Logger
 
                 if(logtype == LogType.ADMIN_UI)
                 {
-                    // The " // " separator marks admin lines; normal lines use " : ". The prefix
-                    // text is passed inside the DateTime format string, so format characters in a
-                    // LogOwner name would be reformatted.
-                    UILOG = DateTime.Now.ToString("HH:mm:ss.fff // [" + logowner.ToString() + "] ") + msg;
-                    FILELOG = DateTime.Now.ToString("HH:mm:ss.fff // [" + logowner.ToString() + "] ") + msg;
+                    // The " // " separator marks admin lines; normal lines use " : ". Only the time
+                    // goes through the DateTime format string, so a LogOwner name stays as it is.
+                    UILOG = DateTime.Now.ToString("HH:mm:ss.fff") + " // [" + logowner.ToString() + "] " + msg;
+                    FILELOG = DateTime.Now.ToString("HH:mm:ss.fff") + " // [" + logowner.ToString() + "] " + msg;
                 }
                 else
                 {
-                    UILOG = DateTime.Now.ToString("HH:mm:ss.fff : [" + logowner.ToString() + "] ") + msg;
-                    FILELOG = DateTime.Now.ToString("HH:mm:ss.fff : [" + logowner.ToString() + "] ") + msg;
+                    UILOG = DateTime.Now.ToString("HH:mm:ss.fff") + " : [" + logowner.ToString() + "] " + msg;
+                    FILELOG = DateTime.Now.ToString("HH:mm:ss.fff") + " : [" + logowner.ToString() + "] " + msg;
                 }
 
                 if(logText != null)
