@@ -2,7 +2,6 @@ namespace Unique.Macro.Util.Logger
 {
     /// <summary>
     /// 로그 라인의 주인(라인 앞의 [OWNER])
-    /// 이름은 DateTime.ToString 포맷을 지나므로 포맷 문자가 없는 이름만 쓴다.
     /// </summary>
     public enum LogOwner
     {
