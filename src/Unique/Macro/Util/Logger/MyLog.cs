@@ -80,13 +80,14 @@ namespace Unique.Macro.Util.Logger
                 {
                     // The " // " separator marks admin lines; normal lines use " : ". Only the time
                     // goes through the DateTime format string, so a LogOwner name stays as it is.
+                    // The file line is the same string, with the same time as the box line.
                     UILOG = DateTime.Now.ToString("HH:mm:ss.fff") + " // [" + logowner.ToString() + "] " + msg;
-                    FILELOG = DateTime.Now.ToString("HH:mm:ss.fff") + " // [" + logowner.ToString() + "] " + msg;
+                    FILELOG = UILOG;
                 }
                 else
                 {
                     UILOG = DateTime.Now.ToString("HH:mm:ss.fff") + " : [" + logowner.ToString() + "] " + msg;
-                    FILELOG = DateTime.Now.ToString("HH:mm:ss.fff") + " : [" + logowner.ToString() + "] " + msg;
+                    FILELOG = UILOG;
                 }
 
                 if(logText != null)
