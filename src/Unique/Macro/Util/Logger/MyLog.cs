@@ -26,7 +26,7 @@ namespace Unique.Macro.Util.Logger
         private static RichTextBox logText = null;
         private static bool filesave = true;
 
-        private static ReaderWriterLockSlim readerWriterLockSlim_0 = new ReaderWriterLockSlim();
+        private static ReaderWriterLockSlim logFileLock = new ReaderWriterLockSlim();
 
         private static Form parentform = null;
 
@@ -201,7 +201,7 @@ namespace Unique.Macro.Util.Logger
             try
             {
                 //지정된 경로에 파일이 없으면 생성
-                readerWriterLockSlim_0.EnterWriteLock();
+                logFileLock.EnterWriteLock();
                 {
                     if (!Directory.Exists(파일경로))
                     {
@@ -235,7 +235,7 @@ namespace Unique.Macro.Util.Logger
                 {
                     // ExitWriteLock is wrapped because it throws if EnterWriteLock itself failed
                     // and the lock is not held.
-                    readerWriterLockSlim_0.ExitWriteLock();
+                    logFileLock.ExitWriteLock();
                 }
                 catch { }
 
