@@ -34,10 +34,9 @@ namespace QuaviNix.Macro.Util.Compress
                 int nFullPathLength = (Directory.GetParent(targetFolderPath).ToString()).Length;
 
                 byte[] data;
-                string temp = zipFilePath;
 
                 // ZipOutputStream 객체 생성 - 생성할 파일 경로 등록
-                ZipOutputStream zipOut = new ZipOutputStream(File.Create(temp));
+                ZipOutputStream zipOut = new ZipOutputStream(File.Create(zipFilePath));
                 try
                 {
                     if (password != null && password != "")
@@ -78,9 +77,9 @@ namespace QuaviNix.Macro.Util.Compress
                     // On any failure the archive is closed, so the partial file can be removed; the
                     // finally block's Finish and Close then do nothing more.
                     zipOut.Close();
-                    if (File.Exists(temp))
+                    if (File.Exists(zipFilePath))
                     {
-                        File.Delete(temp);
+                        File.Delete(zipFilePath);
                     }
                 }
                 finally
@@ -126,9 +125,8 @@ namespace QuaviNix.Macro.Util.Compress
                 int nFullPathLength = (Directory.GetParent(targetFolderPath).ToString()).Length + 1;
 
                 byte[] data;
-                string temp = zipFilePath;
                 // ZipOutputStream 객체 생성 - 생성할 파일 경로 등록
-                ZipOutputStream zipOut = new ZipOutputStream(File.Create(temp));
+                ZipOutputStream zipOut = new ZipOutputStream(File.Create(zipFilePath));
                 try
                 {
                     if(password != null && password != "")
@@ -167,9 +165,9 @@ namespace QuaviNix.Macro.Util.Compress
                 {
                     result = false;
                     zipOut.Close();
-                    if (File.Exists(temp))
+                    if (File.Exists(zipFilePath))
                     {
-                        File.Delete(temp);
+                        File.Delete(zipFilePath);
                     }
                 }
                 finally
@@ -286,7 +284,7 @@ namespace QuaviNix.Macro.Util.Compress
                                 int size = 2048;
                                 // Entries are copied in 2048-byte chunks, so large files are never
                                 // held in memory at once, unlike the zip side.
-                                byte[] data = new byte[2048];
+                                byte[] data = new byte[size];
                                 while (true)
                                 {
                                     // 인풋스트림으로 부터 읽은데이터를 size에 할당
