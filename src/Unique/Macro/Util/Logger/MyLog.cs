@@ -74,20 +74,16 @@ namespace Unique.Macro.Util.Logger
             try
             {
                 string UILOG = "";
-                string FILELOG = "";
 
                 if(logtype == LogType.ADMIN_UI)
                 {
                     // The " // " separator marks admin lines; normal lines use " : ". Only the time
                     // goes through the DateTime format string, so a LogOwner name stays as it is.
-                    // The file line is the same string, with the same time as the box line.
                     UILOG = DateTime.Now.ToString("HH:mm:ss.fff") + " // [" + logowner.ToString() + "] " + msg;
-                    FILELOG = UILOG;
                 }
                 else
                 {
                     UILOG = DateTime.Now.ToString("HH:mm:ss.fff") + " : [" + logowner.ToString() + "] " + msg;
-                    FILELOG = UILOG;
                 }
 
                 if(logText != null)
@@ -144,7 +140,7 @@ namespace Unique.Macro.Util.Logger
                 if (filesave == true)
                 {
                     // Without a bound text box, lines still go to the file when filesave is true.
-                    Write_FILE(FILELOG, false);
+                    Write_FILE(UILOG, false);
                 }
             }
             catch
@@ -185,10 +181,8 @@ namespace Unique.Macro.Util.Logger
         {
             string EXE_PATH = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
 
-            string LOGPATH = string.Format("{0}\\LOG", EXE_PATH);
-
             string 파일이름 = "\\Log_" + m_addname + (System.DateTime.Now.ToString("yyyy-MM-dd"));
-            string 파일경로 = LOGPATH;
+            string 파일경로 = string.Format("{0}\\LOG", EXE_PATH);
             // A bound filename replaces the dated name, including the m_addname part; it must
             // start with a separator because it is appended directly to the LOG folder path.
             if (!string.IsNullOrWhiteSpace(filename))
